@@ -272,4 +272,94 @@ namespace telravik.auth.client
     public class Permission : Principal {
     }
 
+    [Obsolete("niauthclient.dll is deprecated. Use NationalInstruments.Security.Authentication.Client.dll instead")]
+    public class Principal : System.ComponentModel.INotifyPropertyChanged {
+
+        private string nameField;
+
+        public string Name {
+            get {
+                return this.nameField;
+            }
+            set {
+                if ((this.nameField != value)) {
+                    this.nameField = value;
+                    this.OnPropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("Name"));
+                }
+            }
+        }
+
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
+            System.ComponentModel.PropertyChangedEventHandler handler = this.PropertyChanged;
+            if ((handler != null)) {
+                handler(sender, e);
+            }
+        }
+    }
+
+
+    [System.Xml.Serialization.XmlRootAttribute(IsNullable=false)]
+    [Obsolete("niauthclient.dll is deprecated. Use NationalInstruments.Security.Authentication.Client.dll instead")]
+    public class Group : Principal {
+
+        private string[] usersField;
+
+        /// <summary>
+        /// The names of the users in this group.
+        /// </summary>
+        [System.Xml.Serialization.XmlArrayItemAttribute("User")]
+        public string[] Users {
+            get {
+                return this.usersField;
+            }
+            set {
+                if ((this.usersField != value)) {
+                    this.usersField = value;
+                    this.OnPropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs("Users"));
+                }
+            }
+        }
+    }
+
+
+    [System.Xml.Serialization.XmlRootAttribute(ElementName="Users", IsNullable=false)]
+    [Obsolete("niauthclient.dll is deprecated. Use NationalInstruments.Security.Authentication.Client.dll instead")]
+    public class UserCollection {
+
+        [System.Xml.Serialization.XmlElementAttribute("User")]
+        public User[] User { get; set; }
+    }
+
+
+    [System.Xml.Serialization.XmlRootAttribute(ElementName="Groups", IsNullable=false)]
+    [Obsolete("niauthclient.dll is deprecated. Use NationalInstruments.Security.Authentication.Client.dll instead")]
+    public class GroupCollection {
+
+        [System.Xml.Serialization.XmlElementAttribute("Group")]
+        public Group[] Group { get; set; }
+    }
+
+
+    [System.Xml.Serialization.XmlRootAttribute(ElementName="Permissions", IsNullable=false)]
+    [Obsolete("niauthclient.dll is deprecated. Use NationalInstruments.Security.Authentication.Client.dll instead")]
+    public class PermissionCollection {
+
+        [System.Xml.Serialization.XmlElementAttribute("Permission")]
+        public Permission[] Permission { get; set; }
+    }
+
+
+    [System.Xml.Serialization.XmlRootAttribute(IsNullable=false)]
+    [Obsolete("niauthclient.dll is deprecated. Use NationalInstruments.Security.Authentication.Client.dll instead")]
+    public class AuthDB {
+
+        public UserCollection Users { get; set; }
+
+        public GroupCollection Groups { get; set; }
+
+        public PermissionCollection Permissions { get; set; }
+    }
+
 }

@@ -4,11 +4,7 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Input;
-using System.Windows.Media.Animation;
-using System.Windows.Shapes;
 using System.Xml.Serialization;
 using System.IO;
 
