@@ -45,6 +45,10 @@ namespace Security.Tests
 
             NIAuthenticator nobody = new NIAuthenticator(new Uri("http://localhost:1/"));
             Assert.Equal(HttpStatusCode.ServiceUnavailable, Wait<LoginCompletedEventArgs>(h => nobody.LoginCompleted += h, () => nobody.LoginAsync("alice", "wonderland")).Code);
+            NIAuthSvcClient unreachable = new NIAuthSvcClient(nobody);
+            GetAuthDBCompletedEventArgs noDB = Wait<GetAuthDBCompletedEventArgs>(h => unreachable.GetAuthDBCompleted += h, () => unreachable.GetAuthDBAsync());
+            Assert.Equal(HttpStatusCode.ServiceUnavailable, noDB.Code);
+            Assert.Null(noDB.Users);
 
             NIAuthSvcClient client = new NIAuthSvcClient(new NIAuthenticator(Host));
             GetUserCompletedEventArgs unknown = Wait<GetUserCompletedEventArgs>(h => client.GetUserCompleted += h, () => client.GetUserAsync("mallory"));

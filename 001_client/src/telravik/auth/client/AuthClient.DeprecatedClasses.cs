@@ -86,7 +86,8 @@ namespace telravik.auth.client
         {
             get
             {
-                return _Permissions.Permission;
+                if (_Permissions != null) return _Permissions.Permission;
+                else return null;
             }
         }
 
@@ -95,7 +96,8 @@ namespace telravik.auth.client
         {
             get
             {
-                return _Users.User;
+                if (_Users != null) return _Users.User;
+                else return null;
             }
         }
 
@@ -104,7 +106,8 @@ namespace telravik.auth.client
         {
             get
             {
-                return _Groups.Group;
+                if (_Groups != null) return _Groups.Group;
+                else return null;
             }
         }
 

@@ -116,7 +116,7 @@ namespace telravik.auth.client
             // Create a url-encoded query of the form "LVWSAuthSvc/GetUser?username=joe"
             UriBuilder uri = new UriBuilder(_niauth.Host);
             uri.Path = "LVWSAuthSvc/GetUser";
-            uri.Query = "username=" + username;
+            uri.Query = "username=" + System.Windows.Browser.HttpUtility.UrlEncode(username);
 
             DoRequest(uri.Uri, userToken, delegate(object sender, ReadCompletedEventArgs e)
             {
@@ -298,7 +298,7 @@ namespace telravik.auth.client
                     {
                         GetKeyAndIV(x, out key, out iv);
                     }
-                    writer.Write("username=" + _niauth.Username);
+                    writer.Write("username=" + System.Windows.Browser.HttpUtility.UrlEncode(_niauth.Username));
                     writer.Write("&user=");
                     if (encrypt)
                     {
@@ -323,7 +323,10 @@ namespace telravik.auth.client
                     WebException exception = null;
                     try
                     {
-                        resultCode = state.request.EndGetResponse(result).GetStatusCode();
+                        using (WebResponse response = state.request.EndGetResponse(result))
+                        {
+                            resultCode = response.GetStatusCode();
+                        }
                     }
                     catch (WebException ex)
                     {
@@ -372,7 +375,7 @@ namespace telravik.auth.client
             Uri uri = new UriBuilder(_niauth.Host) 
             { 
                 Path = "LVWSAuthSvc/GetUserGroups", 
-                Query = string.IsNullOrWhiteSpace(username) ? "" : "username=" + username 
+                Query = string.IsNullOrWhiteSpace(username) ? "" : "username=" + System.Windows.Browser.HttpUtility.UrlEncode(username) 
             }.Uri;
             WebRequest request = CreateWebRequest(uri);
 
@@ -518,6 +521,7 @@ namespace telravik.auth.client
                             if (response != null)
                             {
                                 resultCode = response.GetStatusCode();
+                                response.Close();
                             }
                             else
                             {
