@@ -10,7 +10,7 @@ namespace telravik.auth.client
    [Obsolete("niauthclient.dll is deprecated. Use NationalInstruments.Security.Authentication.Client.dll instead")]
    public class GetUserCompletedEventArgs : OpCompletedEventArgs<User>
     {
-        public User User { get { return Data != null ? Data : null; } }
+        public User User { get { return Data; } }
 
         public GetUserCompletedEventArgs(User u, HttpStatusCode code, Object userState)
             : base(code, userState)

@@ -84,7 +84,7 @@ namespace telravik.auth.client
             catch (WebException we)
             {
                 e = we;
-                response = (we as WebException).Response;
+                response = we.Response;
             }
             catch (Exception ex)
             {
@@ -592,8 +592,8 @@ namespace telravik.auth.client
                                         GetKeyAndIV(Convert.FromBase64String(x), out key, out iv);
                                         aesProvider.Key = key;
                                         aesProvider.IV = iv;
-                                        using (CryptoStream encryptStream = new CryptoStream(stream, aesProvider.CreateDecryptor(), CryptoStreamMode.Read))
-                                        using (StreamReader reader = new StreamReader(encryptStream))
+                                        using (CryptoStream decryptStream = new CryptoStream(stream, aesProvider.CreateDecryptor(), CryptoStreamMode.Read))
+                                        using (StreamReader reader = new StreamReader(decryptStream))
                                         {
                                             resultData = reader.ReadToEnd();
                                         }
